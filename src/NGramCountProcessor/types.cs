@@ -51,6 +51,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
    {
       Speech,
       Speller,
-      None
+      None,
+      SAPanSpeech
    }
 }
