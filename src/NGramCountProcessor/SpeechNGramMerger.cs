@@ -169,7 +169,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
         public int RemoveNGramBaseOnLastSeen(List<Ngram> ngrams, Int16 lastSeenLimit)
         {
             int removeCount = 0;
-            if (lastSeenLimit != 0)
+            if (lastSeenLimit > 0)
             {
                 // Keeps entries whose Ls is at most the limit. Example: with a limit of 3, an
                 // entry reaching Ls 4 is removed.

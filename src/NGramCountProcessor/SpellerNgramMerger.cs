@@ -145,7 +145,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
         /// <summary>
         /// Unigrams (O == 1) are always kept and are not counted against maxLimit. Other entries
         /// are taken in sort order until maxLimit is reached; after that, only entries whose Lst
-        /// falls on the same day of the month as the entry that reached the limit are added.
+        /// falls on the same date as the entry that reached the limit are added.
         /// </summary>
         public List<Ngram> RemoveExtraNGrams(List<Ngram> ngramsList, int maxLimit)
         {
@@ -178,9 +178,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                     {
                         if (ngramsList[i].Lst.HasValue)
                         {
-                            // Only Day is compared, so dates in different months that share a day
-                            // number also match.
-                            if (ngramsList[i].Lst.Value.Day == limitBreachDate.Value.Day)
+                            if (ngramsList[i].Lst.Value.Date == limitBreachDate.Value.Date)
                             {
                                 uniqueNgramCounts.Add(ngramsList[i]);
                             }

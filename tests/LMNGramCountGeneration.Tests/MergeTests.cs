@@ -75,6 +75,35 @@ namespace LMNGramCountGeneration.Tests
         }
 
         [Fact]
+        public void SpeechMergeWithConstructorConfigKeepsStoredCounts()
+        {
+            var config = new NGramProviderConfig(2, uint.MaxValue, -1, 50000, 0, 5, 1000);
+            var stored = Stored(new Ngram(1, "hello", 1, 0), new Ngram(1, "world", 1, 0));
+
+            var merged = (NGramCountResult)this.handler.MergeNgrams(stored, Counted(new Ngram(1, "hello", 1, 0), new Ngram(1, "again", 1, 0)), config);
+
+            Assert.Equal(2U, Find(merged, "hello").C);
+            Assert.Equal(1, Find(merged, "world").Ls);
+            Assert.Equal(0, merged.TotalNGramsDiscarded);
+        }
+
+        [Fact]
+        public void SpellerTrimOverLimitKeepsOnlyTheBreachingDate()
+        {
+            var ngrams = new List<Ngram>
+            {
+                new Ngram(2, "old", 1, 0, Earlier),
+                new Ngram(2, "newest", 1, 0, Later.AddHours(2)),
+                new Ngram(2, "day before", 1, 0, Later.AddDays(-1)),
+                new Ngram(2, "same date", 1, 0, Later)
+            };
+
+            var kept = new SpellerNGramMerger().RemoveExtraNGrams(ngrams, 1);
+
+            Assert.Equal(new[] { "newest", "same date" }, kept.Select(ng => ng.T).OrderBy(t => t));
+        }
+
+        [Fact]
         public void SpellerMergeAddsCountsAndKeepsLaterTime()
         {
             var config = this.handler.CreateDefaultConfig();
