@@ -12,9 +12,9 @@ namespace LMNGramCountGeneration.Tests
     {
         private readonly NGramCountHandler handler = new NGramCountHandler();
 
-        private NGramProviderConfig Config()
+        internal static NGramProviderConfig Config()
         {
-            var config = this.handler.CreateDefaultConfig();
+            var config = new NGramCountHandler().CreateDefaultConfig();
             config.MaxOrder = 2;
             return config;
         }
@@ -32,7 +32,7 @@ namespace LMNGramCountGeneration.Tests
         [Fact]
         public void GetNgramsSumsSharedNgramsOverEmails()
         {
-            var result = this.Count(new[] { "Hello world. See you.", "Hello world. Bye now." }, this.Config());
+            var result = this.Count(new[] { "Hello world. See you.", "Hello world. Bye now." }, Config());
 
             Assert.Equal(2UL, result.ProcessedEmailCount);
             Assert.Equal(2U, CountOf(result, "Hello world."));
@@ -68,7 +68,7 @@ namespace LMNGramCountGeneration.Tests
         [Fact]
         public void StoredBytesLoadBackAsTheSameCounts()
         {
-            var result = this.Count(new[] { "Hello world.", "Hello world." }, this.Config());
+            var result = this.Count(new[] { "Hello world.", "Hello world." }, Config());
 
             var loaded = (NGramCountResult)this.handler.GetINgram(Encoding.UTF8.GetString(result.GetBytes()));
 
@@ -80,7 +80,7 @@ namespace LMNGramCountGeneration.Tests
         [Fact]
         public void MaxEmailLengthTruncatesAnEmail()
         {
-            var config = this.Config();
+            var config = Config();
             config.MaxEmailLength = 11;
 
             var result = this.Count(new[] { "Hello world and more" }, config);
@@ -91,7 +91,7 @@ namespace LMNGramCountGeneration.Tests
         [Fact]
         public void MaxWordLengthBlanksSentenceWithLongerWord()
         {
-            var config = this.Config();
+            var config = Config();
             config.MaxWordLength = 6;
 
             var result = this.Count(new[] { "Hello world. Extraordinary thing." }, config);
@@ -106,7 +106,7 @@ namespace LMNGramCountGeneration.Tests
         {
             var emails = Enumerable.Repeat("Hi.", 110).Concat(Enumerable.Repeat("Bye.", 890));
 
-            var config = this.Config();
+            var config = Config();
             config.SquashThresholdPercent = 1;
 
             var result = this.Count(emails, config);

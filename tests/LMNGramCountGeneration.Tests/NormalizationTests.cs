@@ -8,17 +8,10 @@ namespace LMNGramCountGeneration.Tests
     {
         private readonly NGramCountHandler handler = new NGramCountHandler();
 
-        private NGramProviderConfig Config()
-        {
-            var config = this.handler.CreateDefaultConfig();
-            config.MaxOrder = 2;
-            return config;
-        }
-
         [Fact]
         public void SpeechCountsLowerCaseWordsFramedBySentenceMarks()
         {
-            var result = (NGramCountResult)this.handler.GetNgrams(new[] { "Hello, World! See you.", "Hello world." }, this.Config());
+            var result = (NGramCountResult)this.handler.GetNgrams(new[] { "Hello, World! See you.", "Hello world." }, CountTests.Config());
 
             Assert.Equal(2U, result.NgramCountList.Single(ng => ng.T == "hello world").C);
             Assert.Equal(2U, result.NgramCountList.Single(ng => ng.T == "<s> hello").C);
@@ -30,7 +23,7 @@ namespace LMNGramCountGeneration.Tests
         [Fact]
         public void SpellerKeepsCaseAndStampsLastSeenTime()
         {
-            var result = (NGramCountResult)this.handler.GetNgrams(new[] { "Hello, World!" }, NormalizerType.Speller, this.Config());
+            var result = (NGramCountResult)this.handler.GetNgrams(new[] { "Hello, World!" }, NormalizerType.Speller, CountTests.Config());
 
             Assert.Contains(result.NgramCountList, ng => ng.T == "Hello World");
             Assert.All(result.NgramCountList, ng => Assert.NotNull(ng.Lst));
@@ -39,7 +32,7 @@ namespace LMNGramCountGeneration.Tests
         [Fact]
         public void SentenceWithCharacterOutsideAlphabetAddsNoNgram()
         {
-            var result = (NGramCountResult)this.handler.GetNgrams(new[] { "Naïve café! Hello world." }, this.Config());
+            var result = (NGramCountResult)this.handler.GetNgrams(new[] { "Naïve café! Hello world." }, CountTests.Config());
 
             Assert.Equal(new[] { "</s>", "<s>", "<s> hello", "hello", "hello world", "world", "world </s>" }, result.NgramCountList.Select(ng => ng.T).OrderBy(t => t, System.StringComparer.Ordinal));
         }
