@@ -98,8 +98,8 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                         {
                             // Length of each ngram
                             StringBuilder ngram = new StringBuilder();
-                            // Skips orders longer than the words seen so far.
-                            if (i - (o - 1) >= 0)
+                            // Skips orders longer than the words since the last "<s>".
+                            if (i - (o - 1) >= sentenceStartIndex)
                             {
                                 for (int j = (i - (o - 1)); j <= i; j++)
                                 {
@@ -108,9 +108,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                                         ngram.Append(" ");
                                     }
 
-                                    // Words before the last "<s>" are left out, but their
-                                    // separator spaces are still appended, so such tokens can
-                                    // start with spaces.
+                                    // Words before the last "<s>" are left out.
                                     if (j >= sentenceStartIndex)
                                     {
                                         ngram.Append(wordList[j]);

@@ -340,17 +340,18 @@ namespace LMNGramCountGeneration.NGramCountProcessor
             List<Ngram> resultNgramList = new List<Ngram>();
 
             int maxLastSeenCounts = -1;
+            int unigramCount = 0;
 
             for (int i = 0; i < ngramsList.Count; i++)
             {
                 if (ngramsList[i].O != 1)
                 {
-                    if (resultNgramList.Count < maxLimit)
+                    if (resultNgramList.Count - unigramCount < maxLimit)
                     {
                         resultNgramList.Add(ngramsList[i]);
                         // Once the limit is reached, later entries with the same Ls as the last
                         // one kept are still kept, so the result can go over maxLimit.
-                        if (resultNgramList.Count == maxLimit)
+                        if (resultNgramList.Count - unigramCount == maxLimit)
                         {
                             // We hit our max limit
                             maxLastSeenCounts = ngramsList[i].Ls;
@@ -367,8 +368,9 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                 }
                 else
                 {
-                    // Add all unigrams.
+                    // Add all unigrams; they are not counted against maxLimit.
                     resultNgramList.Add(ngramsList[i]);
+                    unigramCount++;
                 }
             }
 

@@ -153,20 +153,22 @@ namespace LMNGramCountGeneration.NGramCountProcessor
             List<Ngram> uniqueNgramCounts = new List<Ngram>();
 
             DateTimeOffset? limitBreachDate = null;
+            int unigramCount = 0;
 
             for (int i = 0; i < ngramsList.Count; i++)
             {
                 if (ngramsList[i].O == 1)
                 {
                     uniqueNgramCounts.Add(ngramsList[i]);
+                    unigramCount++;
                 }
                 else
                 {
-                    if (uniqueNgramCounts.Count < maxLimit)
+                    if (uniqueNgramCounts.Count - unigramCount < maxLimit)
                     {
                         uniqueNgramCounts.Add(ngramsList[i]);
 
-                        if (uniqueNgramCounts.Count == maxLimit)
+                        if (uniqueNgramCounts.Count - unigramCount == maxLimit)
                         {
                             if (ngramsList[i].Lst.HasValue)
                             {
@@ -218,7 +220,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                     var prev = result[comparer.Matched];
                     uint c = prev.C;
                     short level = prev.Ls;
-                    DateTimeOffset? lastTime = ngram.Lst;
+                    DateTimeOffset? lastTime = ngram.Lst ?? prev.Lst;
 
                     // A count already at maxcount stays there. Otherwise the sum is clamped, so 90
                     // + 20 with a cap of 100 gives 100.
@@ -234,7 +236,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                         level = ngram.Ls;
                     }
 
-                    // If either time is null, the incoming time is kept even when it is null.
+                    // If either time is null, the one that is set is kept.
                     if (prev.Lst != null && ngram.Lst != null)
                     {
                         if (prev.Lst > ngram.Lst)

@@ -303,11 +303,11 @@ namespace LMNGramCountGeneration.TextNormalization
                                 }
                             }
                         }
-
-                        // Marked complete only when this net's side was expanded too; a pair with
-                        // mynode at exit can be expanded again on later arrivals.
-                        nodes[topair] = nodes[topair].SetComplete();
                     }
+
+                    // Marked complete also when mynode is at exit, so txw's epsilon arcs out of
+                    // the pair are expanded once.
+                    nodes[topair] = nodes[topair].SetComplete();
                 }
             }
 

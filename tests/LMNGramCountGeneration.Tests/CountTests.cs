@@ -66,6 +66,17 @@ namespace LMNGramCountGeneration.Tests
         }
 
         [Fact]
+        public void GeneratorStartsNgramsAfterEachSentenceMark()
+        {
+            var sentences = new List<SentenceCount> { new SentenceCount("<s> a </s> <s> b </s>", 1) };
+
+            var ngrams = new NGramCountGenerator(2).GenerateNGrams(sentences);
+
+            Assert.Equal(new[] { "<s>", "a", "<s> a", "</s>", "a </s>", "<s>", "b", "<s> b", "</s>", "b </s>" }, ngrams.Select(ng => ng.T));
+            Assert.All(ngrams, ng => Assert.Equal(ng.O, ng.T.Split(' ').Length));
+        }
+
+        [Fact]
         public void StoredBytesLoadBackAsTheSameCounts()
         {
             var result = this.Count(new[] { "Hello world.", "Hello world." }, Config());

@@ -54,10 +54,10 @@ namespace LMNGramCountGeneration.Tests
             config.MaxNgramLimit = 2;
             var stored = Stored(new Ngram(2, "a b", 1, 0), new Ngram(2, "c d", 1, 3));
 
-            var merged = (NGramCountResult)this.handler.MergeNgrams(stored, Counted(new Ngram(2, "e f", 1, 0)), config);
+            var merged = (NGramCountResult)this.handler.MergeNgrams(stored, Counted(new Ngram(2, "e f", 1, 0), new Ngram(1, "u", 1, 0)), config);
 
             Assert.True(merged.MaxNGramLimitExceeded);
-            Assert.Equal(new[] { "a b", "e f" }, merged.NgramCountList.Select(ng => ng.T).OrderBy(t => t));
+            Assert.Equal(new[] { "a b", "e f", "u" }, merged.NgramCountList.Select(ng => ng.T).OrderBy(t => t));
             Assert.Equal(1, merged.TotalNGramsDiscarded);
         }
 
@@ -92,6 +92,7 @@ namespace LMNGramCountGeneration.Tests
         {
             var ngrams = new List<Ngram>
             {
+                new Ngram(1, "unigram", 1, 0, Later.AddHours(3)),
                 new Ngram(2, "old", 1, 0, Earlier),
                 new Ngram(2, "newest", 1, 0, Later.AddHours(2)),
                 new Ngram(2, "day before", 1, 0, Later.AddDays(-1)),
@@ -100,7 +101,7 @@ namespace LMNGramCountGeneration.Tests
 
             var kept = new SpellerNGramMerger().RemoveExtraNGrams(ngrams, 1);
 
-            Assert.Equal(new[] { "newest", "same date" }, kept.Select(ng => ng.T).OrderBy(t => t));
+            Assert.Equal(new[] { "newest", "same date", "unigram" }, kept.Select(ng => ng.T).OrderBy(t => t));
         }
 
         [Fact]

@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using LMNGramCountGeneration.NGramCountProcessor;
+using LMNGramCountGeneration.TextNormalization;
 using Xunit;
 
 namespace LMNGramCountGeneration.Tests
@@ -35,6 +39,21 @@ namespace LMNGramCountGeneration.Tests
             var result = (NGramCountResult)this.handler.GetNgrams(new[] { "Naïve café! Hello world." }, CountTests.Config());
 
             Assert.Equal(new[] { "</s>", "<s>", "<s> hello", "hello", "hello world", "world", "world </s>" }, result.NgramCountList.Select(ng => ng.T).OrderBy(t => t, System.StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void TransduceEndsWhenSecondNetHasEpsilonCycleAfterInput()
+        {
+            var table = new SymbolTable();
+            var path = Path.GetTempFileName();
+            File.WriteAllText(path, "0 0 a a\n0 1 <eps> <eps>\n1 0 <eps> <eps>\n0\n");
+            var txw = new Net(table, path, Net.NetSourceTypeFstFunction);
+            File.Delete(path);
+
+            var transduced = Task.Run(() => new Net(table, "aa", Net.NetSourceTypeString).Transduce(txw, 1).WriteString(true));
+
+            Assert.True(transduced.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal("a a", transduced.Result);
         }
     }
 }
