@@ -108,11 +108,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                                         ngram.Append(" ");
                                     }
 
-                                    // Words before the last "<s>" are left out.
-                                    if (j >= sentenceStartIndex)
-                                    {
-                                        ngram.Append(wordList[j]);
-                                    }
+                                    ngram.Append(wordList[j]);
                                 }
 
                                 Ngram nGramObj;
