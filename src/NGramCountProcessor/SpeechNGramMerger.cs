@@ -55,9 +55,9 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                         // Increment Last seen
                         for (int i = 0; i < oldNGramCounts.Count; i++)
                         {
-                            Ngram ngam = oldNGramCounts[i];
+                            Ngram ngram = oldNGramCounts[i];
                             // The rebuilt entry drops the last-seen time.
-                            oldNGramCounts[i] = new Ngram(ngam.O, ngam.T, ngam.C, (Int16)(ngam.Ls + 1));
+                            oldNGramCounts[i] = new Ngram(ngram.O, ngram.T, ngram.C, (Int16)(ngram.Ls + 1));
                         }
 
                         int removedSentencesCount = RemoveNGramBaseOnLastSeen(oldNGramCounts, nGramProviderConfig.MaxLastSeen);
@@ -151,8 +151,8 @@ namespace LMNGramCountGeneration.NGramCountProcessor
 			// Increment Last seen
 			for (int i = 0; i < existingNgramList.Count; i++)
 			{
-				Ngram ngam = existingNgramList[i];
-				existingNgramList[i] = new Ngram(ngam.O, ngam.T, ngam.C, (Int16)(ngam.Ls + 1));
+				Ngram ngram = existingNgramList[i];
+				existingNgramList[i] = new Ngram(ngram.O, ngram.T, ngram.C, (Int16)(ngram.Ls + 1));
 			}
 
 			// The number removed is not reported in this path.
@@ -193,7 +193,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
 
             // Grouping by token only, so after sorting by order the first entry's order and
             // last-seen are kept.
-            List<Ngram> mergeChatCountSummed = newNgramCountsList
+            List<Ngram> uniqueNgramCounts = newNgramCountsList
                                         .OrderBy(x => x.O)
                                         .GroupBy(x => x.T)
                                         .Select(ng => new Ngram()
@@ -205,7 +205,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                                         })
                                         .ToList();
 
-            return mergeChatCountSummed;
+            return uniqueNgramCounts;
         }
 
 		/// <summary>
@@ -335,7 +335,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
         public List<Ngram> RemoveExtraNGrams(List<Ngram> ngramsList, int maxLimit)
         {
             // Least recently seen sort last, so trimming drops the oldest non-unigrams first.
-            ngramsList.Sort((IComparer<Ngram>)Ngram.NgramLeastRecentlyUsedComparor);
+            ngramsList.Sort(Ngram.NgramLeastRecentlyUsedComparor);
 
             List<Ngram> resultNgramList = new List<Ngram>();
 
