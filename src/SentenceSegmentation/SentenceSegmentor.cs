@@ -238,7 +238,6 @@ namespace LMNGramCountGeneration.SentenceSegmentation
                 return result;
             }
 
-			string origEmail = string.Empty;
 			if (!isPrecleaned)
 			{
 				email = precleanregex.Replace(email, string.Empty);
