@@ -401,14 +401,14 @@ namespace LMNGramCountGeneration.TextNormalization
             return ret;
         }
 
-        private void Initfromstring(string instruction)
+        private void Initfromstring(string instr)
         {
             // Builds a straight chain 0,1,...,exit with one arc per character, each mapping a
             // character to itself at zero cost.
-            this.Arcs = new Arc[instruction.Length];
-            for (int i = 0; i < instruction.Length; i++)
+            this.Arcs = new Arc[instr.Length];
+            for (int i = 0; i < instr.Length; i++)
             {
-                string s = instruction.Substring(i, 1);
+                string s = instr.Substring(i, 1);
                 int inOutSym = this.SymbolTable.GetNumber(s);
                 // A character missing from the table leaves an empty net, which Apply treats as a
                 // failed input.
@@ -420,7 +420,7 @@ namespace LMNGramCountGeneration.TextNormalization
 
                 // The last character's arc points at exitNode; for "ab" this gives 0->1 'a' and
                 // 1->exit 'b'.
-                this.Arcs[i] = new Arc(i, i == instruction.Length - 1 ? exitNode : i + 1, inOutSym, inOutSym, 0.0F);
+                this.Arcs[i] = new Arc(i, i == instr.Length - 1 ? exitNode : i + 1, inOutSym, inOutSym, 0.0F);
             }
         }
 
