@@ -121,7 +121,7 @@ namespace LMNGramCountGeneration.NGramCountProcessor
                 return newList;
             }
 
-            // pre-allocate the maximum size:a
+            // pre-allocate the maximum size
             var result = new List<Ngram>(oldList.Count + newList.Count);
 
             //Using comparer to have less garbage collecting
